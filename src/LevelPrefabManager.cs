@@ -184,13 +184,13 @@ public static class LevelPrefabManager
         // 1) instantiated prefab renderers
         if (spawnedInstance != null)
         {
-            var rendImplicit = spawnedInstance.GetComponentsInChildren<Renderer>(true);
+            var rendInstance = spawnedInstance.GetComponentsInChildren<Renderer>(true);
             // sharedMaterials, not materials, so no per-renderer copies are created and SetFloat
             // edits the asset every renderer shares.
-            var candidats = rendImplicit
+            var candidates = rendInstance
                 .SelectMany(r => r.sharedMaterials)
                 .Where(m => m != null && m.name.Contains(nameSubstring));
-            found.AddRange(candidats);
+            found.AddRange(candidates);
         }
 
         // 2) cached prefab (not instantiated into scene)
