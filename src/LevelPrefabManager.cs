@@ -65,9 +65,8 @@ public static class LevelPrefabManager
         // Places the water at the generator's origin raised by the offset, e.g. generator at
         // (0,0,0) with 0.05 gives (0, 0.05, 0).
         Vector3 spawnPos = levelGenerator.transform.position + new Vector3(0f, CurrentHeightOffset, 0f);
-        Quaternion spawnRot = Quaternion.identity;
 
-        spawnedInstance = UnityEngine.Object.Instantiate(cachedPrefab, spawnPos, spawnRot);
+        spawnedInstance = UnityEngine.Object.Instantiate(cachedPrefab, spawnPos, Quaternion.identity);
 
         // Ensure the OmniWater component is attached
         if (spawnedInstance.GetComponent<OmniWater>() == null)
