@@ -13,7 +13,7 @@ public static class Patch_CreateOmniWaterUI
     {
         if (uiHolder == null)
         {
-            uiHolder = new GameObject("OmniWaterUIHolder", new System.Type[] { typeof(OmniWaterUI) });
+            uiHolder = new GameObject("OmniWaterUIHolder", typeof(OmniWaterUI));
             // Survives scene loads so the window and its toggle state persist between levels.
             UnityEngine.Object.DontDestroyOnLoad(uiHolder);
             Debug.Log("[OmniWaterSpawner] OmniWater UI holder created via ChatManager.Update patch.");
